@@ -29,9 +29,9 @@ namespace TheCharacterClothesMod
 
 		Clothes cachedClothing;
 
-		Clothes SavedClothesForMichael = new Clothes();
-		Clothes SavedClothesForTrevor   = new Clothes();
-		Clothes SavedClothesForFranklin = new Clothes();
+		Clothes SavedClothesForMichael = null;
+		Clothes SavedClothesForTrevor   = null;
+		Clothes SavedClothesForFranklin = null;
 
 		UIMenu mainMenu;
 		MenuPool _menuPool;
@@ -775,8 +775,9 @@ namespace TheCharacterClothesMod
 			IniFile iniFile = new IniFile();
 			iniFile.Load(INI_PATH);
 
-			// A section for the character must exist in the file, and the worn clothes must
-			// differ, before the stored outfit is put back on.
+			// A section for the character must exist in the file, an outfit must have been loaded
+			// for it in this session, and the worn clothes must differ, before that outfit is put
+			// back on.
 			if (iniFile != null)
 			{
 				switch (currentCharName)
@@ -784,7 +785,7 @@ namespace TheCharacterClothesMod
 					case "Michael":
 						if (iniFile.Sections.Contains("MICHAEL"))
 						{
-							if (!Utilities.DoClothesMatch(SavedClothesForMichael))
+							if (SavedClothesForMichael != null && !Utilities.DoClothesMatch(SavedClothesForMichael))
 							{
 								Utilities.SetClothes(Game.Player.Character, SavedClothesForMichael);
 							}
@@ -793,7 +794,7 @@ namespace TheCharacterClothesMod
 					case "Trevor":
 						if (iniFile.Sections.Contains("TREVOR"))
 						{
-							if (!Utilities.DoClothesMatch(SavedClothesForTrevor))
+							if (SavedClothesForTrevor != null && !Utilities.DoClothesMatch(SavedClothesForTrevor))
 							{
 								Utilities.SetClothes(Game.Player.Character, SavedClothesForTrevor);
 							}
@@ -802,7 +803,7 @@ namespace TheCharacterClothesMod
 					case "Franklin":
 						if (iniFile.Sections.Contains("FRANKLIN"))
 						{
-							if (!Utilities.DoClothesMatch(SavedClothesForFranklin))
+							if (SavedClothesForFranklin != null && !Utilities.DoClothesMatch(SavedClothesForFranklin))
 							{
 								Utilities.SetClothes(Game.Player.Character, SavedClothesForFranklin);
 							}

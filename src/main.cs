@@ -1,3 +1,4 @@
+using System.Reflection;
 using GTA;
 using GTA.Native;
 using MadMilkman.Ini;
@@ -129,16 +130,27 @@ namespace TheCharacterClothesMod
             Function.Call((Hash)0x93376B65A266EB5F, ped.Handle, 2, clothesToSet.earsId, clothesToSet.earsTextureId, true);
         }
 
+        /// <summary>
+        /// GetCurrentClothes makes a new set on every call, so the sets are compared slot by slot
+        /// and not by reference. A missing set never matches.
+        /// </summary>
         public static bool DoClothesMatch(Clothes clothes)
         {
             bool DoTheyMatch = false;
+            Clothes currentClothes = GetCurrentClothes();
+            bool sameSlots = clothes != null;
 
-            if (GetCurrentClothes() != clothes)
+            foreach (FieldInfo field in typeof(Clothes).GetFields())
+            {
+                sameSlots = sameSlots && field.GetValue(currentClothes).Equals(field.GetValue(clothes));
+            }
+
+            if (!sameSlots)
             {
                 DoTheyMatch = false;
             }
 
-            if (GetCurrentClothes() == clothes)
+            if (sameSlots)
             {
                 DoTheyMatch = true;
             }

@@ -356,6 +356,13 @@ namespace Tests
 			Wear(200);
 			script.RaiseTick();
 			Assert.Equal(saved, Worn());
+
+			// A new session keeps nothing on until it has loaded.
+			File.WriteAllText(INI_PATH, File.ReadAllText(INI_PATH).Replace("KEEP_PERSISTENT=False", "KEEP_PERSISTENT=True"));
+			script = new MainClass();
+			Wear(200);
+			script.RaiseTick();
+			Assert.Equal("200", Worn()["HEAD_ID"]);
 		}
 
 		[Fact]
