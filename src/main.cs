@@ -96,13 +96,13 @@ namespace TheCharacterClothesMod
 
             // Prop slots use separate natives from body components. Index 0 is hat, 1 is glasses
             // and 2 is ears, matching the indices SetClothes uses.
-            clothes.hatId = Function.Call<int>((Hash)0x898CC20EA75BACD8, playerHandle, 0);
-            clothes.glassesId = Function.Call<int>((Hash)0x898CC20EA75BACD8, playerHandle, 1);
-            clothes.earsId = Function.Call<int>((Hash)0x898CC20EA75BACD8, playerHandle, 2);
+            clothes.hatId = Function.Call<int>(Hash.GET_PED_PROP_INDEX, playerHandle, 0);
+            clothes.glassesId = Function.Call<int>(Hash.GET_PED_PROP_INDEX, playerHandle, 1);
+            clothes.earsId = Function.Call<int>(Hash.GET_PED_PROP_INDEX, playerHandle, 2);
 
-            clothes.hatTextureId = Function.Call<int>((Hash)0xE131A28626F81AB2, playerHandle, 0);
-            clothes.glassesTextureId = Function.Call<int>((Hash)0xE131A28626F81AB2, playerHandle, 1);
-            clothes.earsTextureId = Function.Call<int>((Hash)0xE131A28626F81AB2, playerHandle, 2);
+            clothes.hatTextureId = Function.Call<int>(Hash.GET_PED_PROP_TEXTURE_INDEX, playerHandle, 0);
+            clothes.glassesTextureId = Function.Call<int>(Hash.GET_PED_PROP_TEXTURE_INDEX, playerHandle, 1);
+            clothes.earsTextureId = Function.Call<int>(Hash.GET_PED_PROP_TEXTURE_INDEX, playerHandle, 2);
 
             return clothes;
         }
@@ -125,9 +125,9 @@ namespace TheCharacterClothesMod
             Function.Call(Hash.SET_PED_COMPONENT_VARIATION, ped.Handle, 10, clothesToSet.masksId, clothesToSet.masksTextureId, 0);
             Function.Call(Hash.SET_PED_COMPONENT_VARIATION, ped.Handle, 11, clothesToSet.auxilaryPartsId, clothesToSet.auxilaryPartsTextureId, 0);
             // Props are applied after all body components, so they are set last.
-            Function.Call((Hash)0x93376B65A266EB5F, ped.Handle, 0, clothesToSet.hatId, clothesToSet.hatTextureId, true);
-            Function.Call((Hash)0x93376B65A266EB5F, ped.Handle, 1, clothesToSet.glassesId, clothesToSet.glassesTextureId, true);
-            Function.Call((Hash)0x93376B65A266EB5F, ped.Handle, 2, clothesToSet.earsId, clothesToSet.earsTextureId, true);
+            Function.Call(Hash.SET_PED_PROP_INDEX, ped.Handle, 0, clothesToSet.hatId, clothesToSet.hatTextureId, true);
+            Function.Call(Hash.SET_PED_PROP_INDEX, ped.Handle, 1, clothesToSet.glassesId, clothesToSet.glassesTextureId, true);
+            Function.Call(Hash.SET_PED_PROP_INDEX, ped.Handle, 2, clothesToSet.earsId, clothesToSet.earsTextureId, true);
         }
 
         /// <summary>
