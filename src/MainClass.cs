@@ -269,12 +269,12 @@ namespace TheCharacterClothesMod
 			string ini_char = charName.ToUpper();
 			Clothes newClothing = Utilities.GetCurrentClothes();
 
-			IniFile noSaveIni = new IniFile();
-			noSaveIni.Load(INI_PATH);
+			IniFile iniFile = new IniFile();
+			iniFile.Load(INI_PATH);
 
-			if (!noSaveIni.Sections.Contains(charName))
+			if (!iniFile.Sections.Contains(charName))
 			{
-				IniSection newSection = noSaveIni.Sections.Add(ini_char);
+				IniSection newSection = iniFile.Sections.Add(ini_char);
 
 				newSection.Keys.Add("HEAD_ID", newClothing.headId.ToString());
 				newSection.Keys.Add("BEARD_ID", newClothing.beardId.ToString());
@@ -319,46 +319,46 @@ namespace TheCharacterClothesMod
 			}
 			else
 			{
-				IniSection newSection = noSaveIni.Sections[ini_char];
+				IniSection section = iniFile.Sections[ini_char];
 
-				newSection.Keys["HEAD_ID"].Value = newClothing.headId.ToString();
-				newSection.Keys["BEARD_ID"].Value = newClothing.beardId.ToString();
-				newSection.Keys["HAIR_ID"].Value = newClothing.hairId.ToString();
-				newSection.Keys["TORSO_ID"].Value = newClothing.torsoId.ToString();
-				newSection.Keys["LEGS_ID"].Value = newClothing.legsId.ToString();
-				newSection.Keys["HANDS_ID"].Value = newClothing.handsId.ToString();
-				newSection.Keys["FOOT_ID"].Value = newClothing.footId.ToString();
-				newSection.Keys["EXTRA_PART1_ID"].Value = newClothing.extraParts1Id.ToString();
+				section.Keys["HEAD_ID"].Value = newClothing.headId.ToString();
+				section.Keys["BEARD_ID"].Value = newClothing.beardId.ToString();
+				section.Keys["HAIR_ID"].Value = newClothing.hairId.ToString();
+				section.Keys["TORSO_ID"].Value = newClothing.torsoId.ToString();
+				section.Keys["LEGS_ID"].Value = newClothing.legsId.ToString();
+				section.Keys["HANDS_ID"].Value = newClothing.handsId.ToString();
+				section.Keys["FOOT_ID"].Value = newClothing.footId.ToString();
+				section.Keys["EXTRA_PART1_ID"].Value = newClothing.extraParts1Id.ToString();
 				// When the section already exists and the bag option is on, the stored second
 				// extra slot is left as it was and is not overwritten.
 				if (useDuffleBag == false)
 				{
-					newSection.Keys["EXTRA_PART2_ID"].Value = newClothing.extraParts2Id.ToString();
+					section.Keys["EXTRA_PART2_ID"].Value = newClothing.extraParts2Id.ToString();
 				}
 				else
 				{
 					UI.Notify("Not saving duffle bag created by this script.");
 				}
-				newSection.Keys["MASKS_ID"].Value = newClothing.masksId.ToString();
-				newSection.Keys["AUXILLIRAY_PARTS_ID"].Value = newClothing.auxilaryPartsId.ToString();
-				newSection.Keys["HEAD_TEXTURE_ID"].Value = newClothing.headTextureId.ToString();
-				newSection.Keys["BEARD_TEXTURE_ID"].Value = newClothing.beardTextureId.ToString();
-				newSection.Keys["HAIR_TEXTURE_ID"].Value = newClothing.hairTextureId.ToString();
-				newSection.Keys["TORSO_TEXTURE_ID"].Value = newClothing.torsoTextureId.ToString();
-				newSection.Keys["LEGS_TEXTURE_ID"].Value = newClothing.legsTextureId.ToString();
-				newSection.Keys["HANDS_TEXTURE_ID"].Value = newClothing.handsTextureId.ToString();
-				newSection.Keys["FOOT_TEXTURE_ID"].Value = newClothing.footTextureId.ToString();
-				newSection.Keys["EXTRA_PART1_TEXTURE_ID"].Value = newClothing.extraParts1TextureId.ToString();
-				newSection.Keys["EXTRA_PART2_TEXTURE_ID"].Value = newClothing.extraParts2TextureId.ToString();
-				newSection.Keys["MASKS_TEXTURE_ID"].Value = newClothing.masksTextureId.ToString();
-				newSection.Keys["AUXILLIRAY_PARTS_TEXTURE_ID"].Value = newClothing.auxilaryPartsTextureId.ToString();
+				section.Keys["MASKS_ID"].Value = newClothing.masksId.ToString();
+				section.Keys["AUXILLIRAY_PARTS_ID"].Value = newClothing.auxilaryPartsId.ToString();
+				section.Keys["HEAD_TEXTURE_ID"].Value = newClothing.headTextureId.ToString();
+				section.Keys["BEARD_TEXTURE_ID"].Value = newClothing.beardTextureId.ToString();
+				section.Keys["HAIR_TEXTURE_ID"].Value = newClothing.hairTextureId.ToString();
+				section.Keys["TORSO_TEXTURE_ID"].Value = newClothing.torsoTextureId.ToString();
+				section.Keys["LEGS_TEXTURE_ID"].Value = newClothing.legsTextureId.ToString();
+				section.Keys["HANDS_TEXTURE_ID"].Value = newClothing.handsTextureId.ToString();
+				section.Keys["FOOT_TEXTURE_ID"].Value = newClothing.footTextureId.ToString();
+				section.Keys["EXTRA_PART1_TEXTURE_ID"].Value = newClothing.extraParts1TextureId.ToString();
+				section.Keys["EXTRA_PART2_TEXTURE_ID"].Value = newClothing.extraParts2TextureId.ToString();
+				section.Keys["MASKS_TEXTURE_ID"].Value = newClothing.masksTextureId.ToString();
+				section.Keys["AUXILLIRAY_PARTS_TEXTURE_ID"].Value = newClothing.auxilaryPartsTextureId.ToString();
 
-				newSection.Keys["HAT_ID"].Value = newClothing.hatId.ToString();
-				newSection.Keys["GLASSES_ID"].Value = newClothing.glassesId.ToString();
-				newSection.Keys["EARS_ID"].Value = newClothing.earsId.ToString();
-				newSection.Keys["HAT_TEXTURE_ID"].Value = newClothing.hatTextureId.ToString();
-				newSection.Keys["GLASSES_TEXTURE_ID"].Value = newClothing.glassesTextureId.ToString();
-				newSection.Keys["EARS_TEXTURE_ID"].Value = newClothing.earsTextureId.ToString();
+				section.Keys["HAT_ID"].Value = newClothing.hatId.ToString();
+				section.Keys["GLASSES_ID"].Value = newClothing.glassesId.ToString();
+				section.Keys["EARS_ID"].Value = newClothing.earsId.ToString();
+				section.Keys["HAT_TEXTURE_ID"].Value = newClothing.hatTextureId.ToString();
+				section.Keys["GLASSES_TEXTURE_ID"].Value = newClothing.glassesTextureId.ToString();
+				section.Keys["EARS_TEXTURE_ID"].Value = newClothing.earsTextureId.ToString();
 			}
 
 			switch (charName)
@@ -376,7 +376,7 @@ namespace TheCharacterClothesMod
 					break;
 			}
 
-			noSaveIni.Save(INI_PATH);
+			iniFile.Save(INI_PATH);
 		}
 
 		private void LoadFromIni()
@@ -491,15 +491,15 @@ namespace TheCharacterClothesMod
 				{
 					if (tempIni.Sections.Contains("GENERAL"))
 					{
-						IniSection newSection = tempIni.Sections["GENERAL"];
+						IniSection section = tempIni.Sections["GENERAL"];
 
 						// Each key is assumed to be there already, because GetSettings writes all
 						// of them when the section is missing.
-						newSection.Keys["KEEP_PERSISTENT"].Value = keepPersistent.ToString();
-						newSection.Keys["MOD_ACTIVATE"].Value = modActivated.ToString();
-						newSection.Keys["ON_STARTUP"].Value = onStartup.ToString();
-						newSection.Keys["USE_DUFFLE_BAG"].Value = useDuffleBag.ToString();
-						newSection.Keys["DUFFLE_BAG_TYPE"].Value = DuffleBagTypes.Index.ToString();
+						section.Keys["KEEP_PERSISTENT"].Value = keepPersistent.ToString();
+						section.Keys["MOD_ACTIVATE"].Value = modActivated.ToString();
+						section.Keys["ON_STARTUP"].Value = onStartup.ToString();
+						section.Keys["USE_DUFFLE_BAG"].Value = useDuffleBag.ToString();
+						section.Keys["DUFFLE_BAG_TYPE"].Value = DuffleBagTypes.Index.ToString();
 
 						UI.Notify("Settings saved.");
 					}
