@@ -16,10 +16,10 @@ using TheCharacterClothesMod;
 namespace Tests
 {
 	/// <summary>
-	/// Runs each job of the mod as the script host joins it: a fresh player, no settings file and no
-	/// log, then MainClass created in a working folder that has a scripts folder.
+	/// Runs the mod as the script host does, each test from the start: a fresh player, no settings
+	/// file and no log, then MainClass created in a working folder that has a scripts folder.
 	/// </summary>
-	public class JobTests : IDisposable
+	public class MainClassTests : IDisposable
 	{
 		const string INI_PATH = "scripts/TheCharacterClothesMod.ini";
 		const string LOG_PATH = "scripts/TheCharacterClothesMod.log";
@@ -29,7 +29,7 @@ namespace Tests
 		MainClass script;
 		int selected;
 
-		public JobTests()
+		public MainClassTests()
 		{
 			Directory.CreateDirectory("scripts");
 			File.Delete(INI_PATH);
